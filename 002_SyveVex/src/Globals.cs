@@ -1,0 +1,7 @@
+namespace SyveVex
+{
+	class Globals
+	{
+		public const string ParameterDefinitionGroup = "CADClick";		
+	}
+}

@@ -1,0 +1,9 @@
+namespace SyveVex
+{
+    public enum RemarkLevel
+    {
+        Information,
+        Warning,
+        Error
+    }
+}
