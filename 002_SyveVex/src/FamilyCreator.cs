@@ -412,7 +412,7 @@ namespace SyveVex
 			{
 				try
 				{
-					view = RevitUtils.create3DView(m_familyDocument, new XYZ(0, 0, 1));
+					view = (View3D)RevitUtils.create3DView(m_familyDocument, new XYZ(0, 0, 1));
 				}
 				catch (System.Exception)
 				{
