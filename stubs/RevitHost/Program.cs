@@ -10,8 +10,8 @@
  *
  * Each dialog that a command shows is printed and closed with the next answer (Cancel when there
  * is none left): a DialogResult such as OK or Yes, after control=value settings separated by ';'
- * (a check box or radio button takes true or false, a combo box an index, a number field a
- * number, others their text).
+ * (a check box or radio button takes true or false, a combo box an item's text, a number field
+ * a number, others their text).
  */
 using System;
 using System.Collections.Generic;
@@ -154,6 +154,17 @@ namespace RevitHost
             Console.WriteLine("Press '{0}': {1} {2}", text, result, message);
         }
 
+        static string describe(Control control)
+        {
+            if (control is CheckBox)
+                return control.Name + "=" + ((CheckBox)control).Checked;
+            if (control is RadioButton)
+                return control.Name + "=" + ((RadioButton)control).Checked;
+            if (control is ComboBox)
+                return control.Name + "=" + control.Text + " of [" + string.Join(", ", ((ComboBox)control).Items.Cast<object>()) + "]";
+            return control.Name + "=" + control.Text;
+        }
+
         static void answerDialog(object sender, EventArgs e)
         {
             Form form = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible && f != s_answered);
@@ -164,7 +175,7 @@ namespace RevitHost
             s_answered = form;
             // Mono's message box keeps its text in this field
             FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-            Console.WriteLine("Dialog '{0}': {1}", form.Text, text != null ? text.GetValue(form) : string.Join(" | ", form.Controls.OfType<Label>().Select(l => l.Text)));
+            Console.WriteLine("Dialog '{0}': {1}", form.Text, text != null ? text.GetValue(form) : string.Join(" | ", form.Controls.Cast<Control>().Select(describe)));
 
             string answer = s_answers.Count > 0 ? s_answers.Dequeue() : "Cancel";
             foreach (string part in answer.Split(';'))
@@ -190,7 +201,7 @@ namespace RevitHost
                 else if (control is NumericUpDown)
                     ((NumericUpDown)control).Value = decimal.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
                 else if (control is ComboBox)
-                    ((ComboBox)control).SelectedIndex = int.Parse(value);
+                    ((ComboBox)control).SelectedIndex = ((ComboBox)control).FindStringExact(value);
                 else
                     control.Text = value;
             }

@@ -1,0 +1,154 @@
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace Tests
+{
+    public class ModIniTests
+    {
+        const string Usage = "Usage: ModIni -c <config_file> [-u] [-q] [-s] [-p <path>]";
+
+        static string writeIni(Machine machine)
+        {
+            string ini = Path.Combine(machine.Product, "Revit.ini");
+            File.WriteAllText(ini, "[General]\r\nLanguage=ENU\r\n\r\n[externalapplications]\r\neacount=0\r\n\r\n[Paths]\r\nTemp=C:\\Temp\r\n");
+            machine.RegisterProduct(Machine.IniProductCode, "InstallLocation", machine.Product);
+            File.WriteAllText(Path.Combine(machine.ModIniDir, "other.xml"),
+                File.ReadAllText(Path.Combine(machine.ModIniDir, "example.xml")).Replace("SyveVex.PlugIn", "Other.App"));
+            return ini;
+        }
+
+        [Fact]
+        public void SummaryWindowStaysOpenWithoutQuitOption()
+        {
+            using (Machine machine = new Machine())
+            {
+                machine.RegisterProduct(Machine.RevitCode, "AllUsersAddInFolder", machine.AddIns);
+                using (var process = machine.Start(Path.Combine(machine.ModIniDir, "ModIni.exe"), "-c example.xml -p " + machine.AddInDir))
+                {
+                    Thread.Sleep(3000);
+                    Assert.False(process.HasExited);
+                    process.Kill();
+                }
+                Assert.True(File.Exists(Path.Combine(machine.AddIns, "SyveVex.addin")));
+            }
+        }
+
+        [Fact]
+        public void IniInstallAddsIndexedEntriesAndRewritesADuplicate()
+        {
+            using (Machine machine = new Machine())
+            {
+                string ini = writeIni(machine);
+                machine.ModIni("-s -c example.xml -p " + machine.AddInDir);
+                machine.ModIni("-s -c example.xml -p " + machine.AddInDir);
+                string text = File.ReadAllText(ini);
+                Assert.Contains("EACount=1\r\nEAClassName1=SyveVex.PlugIn\r\nEAAssembly1=" + machine.AddInDir + "\\SyveVex.dll\r\nVendorId1=SYVE\r\n", text);
+                Assert.Contains("[General]\r\nLanguage=ENU\r\n", text);
+                Assert.Contains("[Paths]\r\nTemp=C:\\Temp\r\n", text);
+
+                machine.ModIni("-s -c other.xml -p " + machine.AddInDir);
+                text = File.ReadAllText(ini);
+                Assert.Contains("EACount=2\r\n", text);
+                Assert.Contains("EAClassName2=Other.App\r\n", text);
+                Assert.Null(machine.ModIniLog);
+            }
+        }
+
+        [Fact]
+        public void IniUninstallRemovesTheEntryAndMovesHigherIndexesDown()
+        {
+            using (Machine machine = new Machine())
+            {
+                string ini = writeIni(machine);
+                machine.ModIni("-s -c example.xml -p " + machine.AddInDir);
+                machine.ModIni("-s -c other.xml -p " + machine.AddInDir);
+                machine.ModIni("-s -u -c example.xml -p " + machine.AddInDir);
+                string text = File.ReadAllText(ini);
+                Assert.Contains("[externalapplications]\r\nEACount=1\r\nEAClassName1=Other.App\r\nEAAssembly1=" + machine.AddInDir + "\\SyveVex.dll\r\nVendorId1=SYVE\r\n", text);
+                Assert.DoesNotContain("SyveVex.PlugIn", text);
+                Assert.DoesNotContain("2=", text);
+            }
+        }
+
+        [Fact]
+        public void MissingIniFileIsReported()
+        {
+            using (Machine machine = new Machine())
+            {
+                machine.RegisterProduct(Machine.IniProductCode, "InstallLocation", machine.Product);
+                machine.ModIni("-s -c example.xml -p " + machine.AddInDir);
+                Assert.Contains("INI File '" + Path.Combine(machine.Product, "Revit.ini") + "' not found!", machine.ModIniLog);
+            }
+        }
+
+        [Fact]
+        public void ManifestIsWrittenIntoTheAddInFolderAndDeletedOnUninstall()
+        {
+            using (Machine machine = new Machine())
+            {
+                string otherFolder = Directory.CreateDirectory(Path.Combine(machine.Root, "other")).FullName;
+                machine.RegisterProduct("{11111111-2000-0510-0000-705C0D862004}", "AllUsersAddInFolder", otherFolder);
+                machine.RegisterProduct(Machine.RevitCode, "InstallLocation", machine.Product, "AllUsersAddInFolder", machine.AddIns);
+                machine.ModIni("-s -c example.xml -p " + machine.AddInDir);
+                string manifest = Path.Combine(machine.AddIns, "SyveVex.addin");
+                string text = File.ReadAllText(manifest);
+                Assert.Contains("<AddIn Type=\"Application\">", text);
+                Assert.Contains("<Assembly>" + machine.AddInDir + "\\SyveVex.dll</Assembly>", text);
+                Assert.Contains("<FullClassName>SyveVex.PlugIn</FullClassName>", text);
+                Assert.Contains("<VendorId>SYVE</VendorId>", text);
+                Assert.Empty(Directory.GetFiles(otherFolder));
+
+                machine.ModIni("-s -u -c example.xml");
+                Assert.False(File.Exists(manifest));
+                machine.ModIni("-s -u -c example.xml");
+                Assert.Null(machine.ModIniLog);
+            }
+        }
+
+        [Fact]
+        public void NoAllowedProductInstalledWarnsWithTheirNames()
+        {
+            using (Machine machine = new Machine())
+            {
+                machine.RegisterProduct("{11111111-2000-0510-0000-705C0D862004}", "InstallLocation", machine.Product, "AllUsersAddInFolder", machine.AddIns);
+                machine.ModIni("-s -c example.xml -p " + machine.AddInDir);
+                string log = machine.ModIniLog;
+                Assert.Contains("Warning", log);
+                Assert.Contains("None of the following products is installed on this system:", log);
+                Assert.Contains("- 'Revit (add-in manifest)'", log);
+                Assert.Contains("- 'Revit (Revit.ini)'", log);
+                Assert.Empty(Directory.GetFiles(machine.AddIns));
+            }
+        }
+
+        [Theory]
+        [InlineData("-c example.xml stray", "Invalid Argument 'stray'")]
+        [InlineData("-c example.xml -x", "Invalid Option '-x'")]
+        [InlineData("-q", "Configuration File must be specified")]
+        [InlineData("-c missing.xml", "Configuration File 'missing.xml' not found!")]
+        [InlineData("-c example.xml -p /no/such/folder", "Path '/no/such/folder' not found!")]
+        public void BadArgumentsShowTheUsageWithTheReason(string arguments, string reason)
+        {
+            using (Machine machine = new Machine())
+            {
+                string output = machine.ModIni(arguments);
+                Assert.Contains("Error in arguments\nError: " + reason + "\r\n\r\n" + Usage, output);
+            }
+        }
+
+        [Fact]
+        public void SystemModeAppendsEveryMessageToTheLogBesideTheProgram()
+        {
+            using (Machine machine = new Machine())
+            {
+                Assert.Equal("", machine.ModIni("-s -x"));
+                Assert.Equal("", machine.ModIni("-s -c missing.xml"));
+                string log = machine.ModIniLog;
+                Assert.Contains("Error in arguments\n", log);
+                Assert.Contains("Error: Invalid Option '-x'\r\n", log);
+                Assert.Contains("Error: Configuration File 'missing.xml' not found!\r\n", log);
+            }
+        }
+    }
+}
