@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -11,7 +12,7 @@ namespace Tests
   <Drawing filename=""chair.dwg"" />
   <Family name=""Chair"" type=""Standard"" />
   <Parameters version=""2"">
-{0}
+    <Parameter name=""vendor"" type=""internal"" value=""Acme"" />
     <Parameter name=""description"" type=""internal"" value=""A chair"" />
     <Parameter name=""itemNumber"" type=""internal"" value=""A-100"" />
     <Parameter name=""url"" type=""internal"" value=""https://www.example.com/a100"" />
@@ -21,17 +22,17 @@ namespace Tests
     <Parameter name=""height"" type=""number"" label=""Height"" value=""tall"" />
   </Parameters>
 </Settings>";
-        const string Vendor = @"    <Parameter name=""vendor"" type=""internal"" value=""Acme"" />";
 
         /// <summary>
-        /// SyveVex installed by ModIni, and the drawing and settings.xml that another program left.
+        /// SyveVex installed by ModIni, and the drawing and settings.xml that another program left,
+        /// without the line that holds without.
         /// </summary>
-        static string communication(Machine machine, string vendor)
+        static string communication(Machine machine, string without = "\0")
         {
             machine.InstallSyveVex();
             string folder = Directory.CreateDirectory(Path.Combine(machine.Temp, "CADClickRevitInterface")).FullName;
             File.WriteAllText(Path.Combine(folder, "chair.dwg"), "drawing");
-            File.WriteAllText(Path.Combine(folder, "settings.xml"), string.Format(Settings, vendor));
+            File.WriteAllLines(Path.Combine(folder, "settings.xml"), Settings.Split('\n').Where(line => !line.Contains(without)));
             return folder;
         }
 
@@ -78,7 +79,7 @@ namespace Tests
         {
             using (Machine machine = new Machine())
             {
-                string folder = communication(machine, Vendor);
+                string folder = communication(machine);
                 File.WriteAllText(Path.Combine(machine.AddInDir, "Resources", "Metric Furniture.rft"), "Category: Furniture\n");
                 string output = machine.Revit("--answer \"rbZAxis=true;Cancel\" --answer \"cbTemplate=Furniture;rbXAxis=true;nudAngle=90;OK\" --answer OK Settings Settings Import");
                 Assert.Contains("cbEnableRotation=True | rbXAxis=False | rbYAxis=True | rbZAxis=False | lblAngle=Angle (degrees): | nudAngle=270.0", output);
@@ -98,7 +99,7 @@ namespace Tests
         {
             using (Machine machine = new Machine())
             {
-                string folder = communication(machine, Vendor);
+                string folder = communication(machine);
                 string output = machine.Revit("--answer OK --answer OK --answer Yes --answer OK --answer No --answer \"ebValue=CC_Desk;OK\" Import Import Import");
                 Assert.Contains("Dialog 'CADClick': lblPrompt=Name of the family: | ebValue=CC_Chair", output);
                 Assert.Contains("A family of this name exists already. Use it?", output);
@@ -127,22 +128,25 @@ namespace Tests
         {
             using (Machine machine = new Machine())
             {
-                string folder = communication(machine, Vendor);
+                string folder = communication(machine);
                 Assert.Contains("Press 'Import': Failed This command is not allowed in a family document.", machine.Revit("--document family Import"));
                 Assert.False(File.Exists(Path.Combine(folder, "complete.xml")));
             }
         }
 
-        [Fact]
-        public void ImportFailsWithRemarksWhenTheSettingsLackTheVendor()
+        [Theory]
+        [InlineData("name=\"vendor\"", "<Remark level=\"Error\" id=\"MissingVendor\" message=\"Parameter 'vendor' is required in the settings.xml!\" />")]
+        [InlineData("<Drawing", "<Remark level=\"Error\" id=\"SettingsIncomplete\" message=\"Entry 'Drawing' missing in ")]
+        [InlineData("<Family", "<Remark level=\"Error\" id=\"SettingsIncomplete\" message=\"Entry 'Family' missing in ")]
+        public void ImportFailsWithRemarksWhenTheSettingsLackAnEntry(string without, string remark)
         {
             using (Machine machine = new Machine())
             {
-                string folder = communication(machine, "");
+                string folder = communication(machine, without);
                 Assert.Contains("Press 'Import': Failed The family could not be created.", machine.Revit("Import"));
                 string complete = File.ReadAllText(Path.Combine(folder, "complete.xml"));
                 Assert.Contains("<RevitImport status=\"failed\">", complete);
-                Assert.Contains("<Remark level=\"Error\" id=\"MissingVendor\" message=\"Parameter 'vendor' is required in the settings.xml!\" />", complete);
+                Assert.Contains(remark, complete);
                 Assert.False(File.Exists(Path.Combine(folder, "progress.tmp")));
             }
         }
