@@ -19,7 +19,6 @@ namespace Autodesk.RevitAddIns
         public Guid AddInId;
         public string FullClassName;
         public string VendorId;
-        public string Description;
 
         public RevitAddInApplication(string name, string assembly, Guid addInId, string fullClassName, string vendorId)
         {
@@ -63,7 +62,7 @@ namespace Autodesk.RevitAddIns
                 writer.WriteStartElement("RevitAddIns");
                 foreach (RevitAddInApplication app in AddInApplications)
                 {
-                    writeAddIn(writer, "Application", "Name", app.Name, app.Description, app.Assembly, app.AddInId, app.FullClassName, app.VendorId);
+                    writeAddIn(writer, "Application", "Name", app.Name, null, app.Assembly, app.AddInId, app.FullClassName, app.VendorId);
                 }
                 foreach (RevitAddInCommand command in AddInCommands)
                 {
