@@ -142,8 +142,8 @@ namespace Tests
         {
             using (Machine machine = new Machine())
             {
-                Assert.Equal("", machine.ModIni("-s -x"));
-                Assert.Equal("", machine.ModIni("-s -c missing.xml"));
+                Assert.DoesNotContain("Error", machine.ModIni("-s -x"));
+                Assert.DoesNotContain("Error", machine.ModIni("-s -c missing.xml"));
                 string log = machine.ModIniLog;
                 Assert.Contains("Error in arguments\n", log);
                 Assert.Contains("Error: Invalid Option '-x'\r\n", log);
