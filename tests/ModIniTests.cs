@@ -26,7 +26,11 @@ namespace Tests
                 machine.RegisterProduct(Machine.RevitCode, "AllUsersAddInFolder", machine.AddIns);
                 using (var process = machine.Start(Path.Combine(machine.ModIniDir, "ModIni.exe"), "-c example.xml -p " + machine.AddInDir))
                 {
-                    Thread.Sleep(3000);
+                    for (int i = 0; i < 300 && !File.Exists(Path.Combine(machine.AddIns, "SyveVex.addin")); i++)
+                    {
+                        Thread.Sleep(100);
+                    }
+                    Thread.Sleep(1000);
                     Assert.False(process.HasExited);
                     process.Kill();
                 }

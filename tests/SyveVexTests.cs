@@ -66,7 +66,7 @@ namespace Tests
                 File.WriteAllText(browser, "echo \"$1\" > " + opened + "\n");
                 machine.SetValues(@"HKEY_CURRENT_USER\SOFTWARE\Classes\https\shell\open\command", "", "/bin/sh " + browser + " %1");
                 Assert.Contains("Press 'Library': Succeeded", machine.Revit("Library"));
-                for (int i = 0; i < 50 && !File.Exists(opened); i++)
+                for (int i = 0; i < 100 && !(File.Exists(opened) && File.ReadAllText(opened).EndsWith("\n")); i++)
                 {
                     Thread.Sleep(100);
                 }
