@@ -5,6 +5,7 @@
  */
 using System;
 using System.IO;
+using System.Linq;
 using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.Attributes
@@ -75,7 +76,7 @@ namespace Autodesk.Revit.ApplicationServices
                 return null;
             }
             Document document = new Document(this, true);
-            document.OwnerFamily.FamilyCategory.Name = FamilyFile.Read(templateFileName, "Category")[0];
+            document.OwnerFamily.FamilyCategory.Name = FamilyFile.Read(templateFileName, "Category").FirstOrDefault();
             return document;
         }
     }
