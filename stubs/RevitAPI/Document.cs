@@ -240,7 +240,7 @@ namespace Autodesk.Revit.DB
             {
                 return false;
             }
-            elementId = Add(new ImportInstance { Name = Path.GetFileName(file), Filename = file }).Id;
+            elementId = Add(new ImportInstance { Filename = file }).Id;
             return true;
         }
 
