@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -13,8 +15,9 @@ namespace Tests
             string ini = Path.Combine(machine.Product, "Revit.ini");
             File.WriteAllText(ini, "[General]\r\nLanguage=ENU\r\n\r\n[externalapplications]\r\neacount=0\r\n\r\n[Paths]\r\nTemp=C:\\Temp\r\n");
             machine.RegisterProduct(Machine.IniProductCode, "InstallLocation", machine.Product);
+            // other.xml has no whitespace between its elements
             File.WriteAllText(Path.Combine(machine.ModIniDir, "other.xml"),
-                File.ReadAllText(Path.Combine(machine.ModIniDir, "example.xml")).Replace("SyveVex.PlugIn", "Other.App"));
+                Regex.Replace(File.ReadAllText(Path.Combine(machine.ModIniDir, "example.xml")).Replace("SyveVex.PlugIn", "Other.App"), ">\\s+<", "><"));
             return ini;
         }
 
@@ -54,7 +57,7 @@ namespace Tests
                 machine.ModIni("-s -c other.xml -p " + machine.AddInDir);
                 text = File.ReadAllText(ini);
                 Assert.Contains("EACount=2\r\n", text);
-                Assert.Contains("EAClassName2=Other.App\r\n", text);
+                Assert.Contains("EAClassName2=Other.App\r\nEAAssembly2=", text);
                 Assert.Null(machine.ModIniLog);
             }
         }
@@ -72,6 +75,32 @@ namespace Tests
                 Assert.Contains("[externalapplications]\r\nEACount=1\r\nEAClassName1=Other.App\r\nEAAssembly1=" + machine.AddInDir + "\\SyveVex.dll\r\nVendorId1=SYVE\r\n", text);
                 Assert.DoesNotContain("SyveVex.PlugIn", text);
                 Assert.DoesNotContain("2=", text);
+
+                // a section too large to be read whole keeps its other entries
+                string filler = string.Concat(Enumerable.Range(0, 500).Select(i => "Filler" + i + "=" + new string('x', 70) + "\r\n"));
+                File.WriteAllText(ini, text.Replace("[Paths]", filler + "[Paths]"));
+                machine.ModIni("-s -u -c other.xml -p " + machine.AddInDir);
+                text = File.ReadAllText(ini);
+                Assert.Contains("EACount=0\r\n", text);
+                Assert.Contains(filler, text);
+            }
+        }
+
+        [Fact]
+        public void IniProductMatchingTwoInstallsGetsItsActionsOnce()
+        {
+            using (Machine machine = new Machine())
+            {
+                string first = writeIni(machine);
+                string second = Path.Combine(Directory.CreateDirectory(Path.Combine(machine.Root, "second")).FullName, "Revit.ini");
+                File.Copy(first, second);
+                machine.RegisterProduct("{5A1E8C2D-2013-0510-0000-705C0D862004}", "InstallLocation", Path.GetDirectoryName(second));
+                File.WriteAllText(Path.Combine(machine.ModIniDir, "both.xml"), File.ReadAllText(Path.Combine(machine.ModIniDir, "example.xml"))
+                    .Replace("{5A1E8C2D-2012-0510-0000-705C0D862004}", "{5A1E8C2D-*}").Replace(" replaceDuplicate=\"EAClassName\"", ""));
+                machine.ModIni("-s -c both.xml -p " + machine.AddInDir);
+                string text = File.ReadAllText(first) + File.ReadAllText(second);
+                Assert.Contains("EACount=1\r\n", text);
+                Assert.Contains("eacount=0\r\n", text);
             }
         }
 
@@ -106,6 +135,16 @@ namespace Tests
                 machine.ModIni("-s -u -c example.xml");
                 Assert.False(File.Exists(manifest));
                 machine.ModIni("-s -u -c example.xml");
+                Assert.Null(machine.ModIniLog);
+
+                // entries without a VendorId
+                File.WriteAllText(Path.Combine(machine.ModIniDir, "novendor.xml"), File.ReadAllText(Path.Combine(machine.ModIniDir, "example.xml"))
+                    .Replace("<Entry name=\"VendorId\" value=\"SYVE\" />", "").Replace("</Actions>", "<Action type=\"AddIndexedEntry\" section=\"ExternalCommands\">"
+                    + "<Entry name=\"ECClassName\" value=\"SyveVex.SettingsCommand\" /><Entry name=\"ECAssembly\" value=\"SyveVex.dll\" /><Entry name=\"ECName\" value=\"Settings\" /></Action></Actions>"));
+                machine.ModIni("-s -c novendor.xml");
+                text = File.ReadAllText(manifest);
+                Assert.Contains("<FullClassName>SyveVex.PlugIn</FullClassName>", text);
+                Assert.Contains("<Text>Settings</Text>", text);
                 Assert.Null(machine.ModIniLog);
             }
         }
@@ -148,7 +187,10 @@ namespace Tests
             {
                 Assert.DoesNotContain("Error", machine.ModIni("-s -x"));
                 Assert.DoesNotContain("Error", machine.ModIni("-s -c missing.xml"));
+                File.WriteAllText(Path.Combine(machine.ModIniDir, "broken.xml"), "<Settings><Products>");
+                Assert.DoesNotContain("Error", machine.ModIni("-s -c broken.xml"));
                 string log = machine.ModIniLog;
+                Assert.Contains("Error in configuration\n", log);
                 Assert.Contains("Error in arguments\n", log);
                 Assert.Contains("Error: Invalid Option '-x'\r\n", log);
                 Assert.Contains("Error: Configuration File 'missing.xml' not found!\r\n", log);

@@ -79,7 +79,7 @@ namespace ModIni
                     string assemblyLocation = m_entries["EAAssembly"];
                     Guid guid = Guid.NewGuid();
                     string str = m_entries["EAClassName"];
-                    string vendorId = m_entries["VendorId"];
+                    string vendorId = m_entries.ContainsKey("VendorId") ? m_entries["VendorId"] : null;
                     RevitAddInApplication extApp = new RevitAddInApplication(text, assemblyLocation, guid, str, vendorId);
                     manifest.AddInApplications.Add(extApp);
                 }
@@ -92,7 +92,7 @@ namespace ModIni
                     string assemblyLocation2 = m_entries["ECAssembly"];
                     Guid guid2 = Guid.NewGuid();
                     string str3 = m_entries["ECClassName"];
-                    string vendorId2 = m_entries["VendorId"];
+                    string vendorId2 = m_entries.ContainsKey("VendorId") ? m_entries["VendorId"] : null;
                     RevitAddInCommand revitAddInCommand = new RevitAddInCommand(assemblyLocation2, guid2, str3, vendorId2);
                     revitAddInCommand.Text = str2;
                     if (m_entries.ContainsKey("Description"))

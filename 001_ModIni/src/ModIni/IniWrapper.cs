@@ -117,7 +117,11 @@ namespace ModIni
         {
             List<string> allKeys = new List<string>();
             List<string> allValues = new List<string>();
-            GetSection(Section, allKeys, allValues);
+            if (GetSection(Section, allKeys, allValues) == 0)
+            {
+                // an empty section, or one that cannot be read whole, is left as it is
+                return;
+            }
             ResetSection(Section, "");
             for (int i = 0; i < allKeys.Count; ++i)
             {
@@ -142,7 +146,7 @@ namespace ModIni
                 return false;
 
             uint nSize = 32767;
-            IntPtr ptrReturnValue = Marshal.AllocCoTaskMem((int)nSize);
+            IntPtr ptrReturnValue = Marshal.AllocCoTaskMem((int)nSize * sizeof(char));
             uint numCharactersOrFalse = GetPrivateProfileSection(Section, ptrReturnValue, nSize, m_filename);
             if (numCharactersOrFalse == nSize - 2 || numCharactersOrFalse == 0)
             {

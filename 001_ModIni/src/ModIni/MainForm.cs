@@ -317,10 +317,10 @@ namespace ModIni
                     {
                         sb.AppendFormat("Install Location = {0}\r\n", installedRevitProduct.InstallLocation);
                         product.InstallPath = installedRevitProduct.InstallLocation;
-                        // No break follows, so a product matching several installed entries is
-                        // added once per match, and its InstallPath ends up as the last match's
-                        // location.
+                        // Only the first match is taken, as for the add-in manifest, so a product
+                        // matching several installed entries is added once, with that location.
                         installedProducts.Add(product);
+                        break;
                     }
                 }
             }
@@ -354,8 +354,9 @@ namespace ModIni
                         object theValue = regKey.GetValue("InstallLocation");
 
                         sb.AppendFormat("Install Location = {0}\r\n", theValue);
-                        product.InstallPath = theValue.ToString();
+                        product.InstallPath = Convert.ToString(theValue);
                         installedProducts.Add(product);
+                        regKey.Close();
                     }
                     else
                     {
@@ -367,8 +368,9 @@ namespace ModIni
                             object theValue = regKey.GetValue("InstallLocation");
 
                             sb.AppendFormat("Install Location = {0}\r\n", theValue);
-                            product.InstallPath = theValue.ToString();
+                            product.InstallPath = Convert.ToString(theValue);
                             installedProducts.Add(product);
+                            regKey.Close();
                         }
                     }
                 }
@@ -448,9 +450,8 @@ namespace ModIni
             }
             catch (Exception e)
             {
-                // Errors here go straight to MessageBox.Show rather than through ShowMessage, so
-                // they appear as a dialog in system mode as well.
-                MessageBox.Show(e.Message);
+                // Through ShowMessage, so in system mode the error goes to the log file.
+                ShowMessage(e.Message, "Error in configuration");
                 retVal = false;
             }
             finally
@@ -725,11 +726,13 @@ namespace ModIni
                     {
                         // Write failures are swallowed, so in system mode a message that cannot be
                         // logged is lost.
-                        StreamWriter sw = File.AppendText(logfile);
-                        sw.WriteLine("{0}: {1}", DateTime.Now.ToLongTimeString(), caption);
-                        sw.WriteLine("{0}", message);
-                        sw.Flush();
-                        sw.Close();
+                        using (StreamWriter sw = File.AppendText(logfile))
+                        {
+                            sw.WriteLine("{0}: {1}", DateTime.Now.ToLongTimeString(), caption);
+                            sw.WriteLine("{0}", message);
+                            sw.Flush();
+                            sw.Close();
+                        }
                     }
                     catch (Exception)
                     {

@@ -76,7 +76,8 @@ namespace ModIni
                     else if (xmlFiler.IsStartElement())
                     {
                         xmlRead(xmlFiler.Name, context, xmlFiler);
-                        xmlFiler.Skip();
+                        // leaves the reader on the child's last node for the loop's Read
+                        xmlFiler.ReadSubtree().Close();
                     }
                 }
             }
@@ -136,7 +137,7 @@ namespace ModIni
 
         protected virtual void xmlWriteAttributes(XmlContext context, System.Xml.XmlWriter xmlFiler)
         {
-            string type = GetTypeName(GetType().Name);
+            string type = GetTypeName(GetType().FullName);
             xmlFiler.WriteAttributeString("type", type);
         }
 
