@@ -40,8 +40,10 @@ namespace SyveVex {
                  
                     tran.Commit();
 
-                 } catch (Exception) {
+                 } catch (Exception exc) {
                     tran.RollBack();
+                    message = exc.Message;
+                    return Result.Failed;
                  }
              }
 

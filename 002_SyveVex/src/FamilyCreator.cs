@@ -78,11 +78,16 @@ namespace SyveVex
 			}
 			catch (Exception exc)
 			{
-				string errorMessage = exc.ToString();
+				string errorMessage = exc.Message;
+				Remark.addRemark(RemarkLevel.Error, exc.GetType().Name, errorMessage);
 				success = false;
 			}
 			finally
 			{
+				if (!success && m_familyDocument != null && m_familyDocument.IsValidObject)
+				{
+					m_familyDocument.Close(false);
+				}
 				endCommunication(success);
 			}
 

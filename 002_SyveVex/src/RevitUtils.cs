@@ -113,7 +113,10 @@ namespace SyveVex
 
                 result = View3D.CreateIsometric(document, viewFamilID);
 
-                ViewOrientation3D viewOrientation = new ViewOrientation3D(new XYZ(0, 0, 5), new XYZ(0, 1, 0), new XYZ(0, 0, -1));
+                // direction points towards the viewer; up is the vertical seen from there, or Y when looking along Z
+                XYZ forward = direction.Normalize().Negate();
+                XYZ up = forward.CrossProduct(XYZ.BasisZ).CrossProduct(forward);
+                ViewOrientation3D viewOrientation = new ViewOrientation3D(forward.Negate().Multiply(5), up.IsZeroLength() ? XYZ.BasisY : up.Normalize(), forward);
                 ((View3D)result).SetOrientation(viewOrientation);
             }
             catch (System.Exception)

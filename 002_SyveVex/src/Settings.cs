@@ -232,6 +232,10 @@ namespace SyveVex
         {
             string name = reader.Name;
             m_parameterFileVersion = getAttribute(reader, tokenVersion, 0);
+            if (reader.IsEmptyElement)
+            {
+                return;
+            }
             while (reader.Read())
             {
                 if (isEndElement(reader, name))
@@ -340,7 +344,7 @@ namespace SyveVex
         private string parameterValue(string name, string defaultValue)
         {
             string result = defaultValue;
-            ParameterSettings param = m_parameters[name];
+            ParameterSettings param = m_parameters.ContainsKey(name) ? m_parameters[name] : null;
             if (param != null)
             {
                 result = param.Value;

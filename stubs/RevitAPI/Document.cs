@@ -117,6 +117,33 @@ namespace Autodesk.Revit.DB
             Z = z;
         }
 
+        public static readonly XYZ BasisY = new XYZ(0, 1, 0), BasisZ = new XYZ(0, 0, 1);
+
+        public XYZ Multiply(double value)
+        {
+            return new XYZ(X * value, Y * value, Z * value);
+        }
+
+        public XYZ Negate()
+        {
+            return Multiply(-1);
+        }
+
+        public XYZ Normalize()
+        {
+            return Multiply(1 / Math.Sqrt(X * X + Y * Y + Z * Z));
+        }
+
+        public bool IsZeroLength()
+        {
+            return X * X + Y * Y + Z * Z < 1e-18;
+        }
+
+        public XYZ CrossProduct(XYZ other)
+        {
+            return new XYZ(Y * other.Z - Z * other.Y, Z * other.X - X * other.Z, X * other.Y - Y * other.X);
+        }
+
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "({0}, {1}, {2})", X, Y, Z);
@@ -287,8 +314,11 @@ namespace Autodesk.Revit.DB
             return Close(true);
         }
 
+        public bool IsValidObject = true;
+
         public bool Close(bool saveModified)
         {
+            IsValidObject = false;
             return true;
         }
 
