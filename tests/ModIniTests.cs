@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -10,14 +11,21 @@ namespace Tests
     {
         const string Usage = "Usage: ModIni -c <config_file> [-u] [-q] [-s] [-p <path>]";
 
+        /// <summary>
+        /// Writes a config of that name beside the program: the example, changed.
+        /// </summary>
+        static void writeConfig(Machine machine, string name, Func<string, string> change)
+        {
+            File.WriteAllText(Path.Combine(machine.ModIniDir, name), change(File.ReadAllText(Path.Combine(machine.ModIniDir, "example.xml"))));
+        }
+
         static string writeIni(Machine machine)
         {
             string ini = Path.Combine(machine.Product, "Revit.ini");
             File.WriteAllText(ini, "[General]\r\nLanguage=ENU\r\n\r\n[externalapplications]\r\neacount=0\r\n\r\n[Paths]\r\nTemp=C:\\Temp\r\n");
             machine.RegisterProduct(Machine.IniProductCode, "InstallLocation", machine.Product);
             // other.xml has no whitespace between its elements
-            File.WriteAllText(Path.Combine(machine.ModIniDir, "other.xml"),
-                Regex.Replace(File.ReadAllText(Path.Combine(machine.ModIniDir, "example.xml")).Replace("SyveVex.PlugIn", "Other.App"), ">\\s+<", "><"));
+            writeConfig(machine, "other.xml", example => Regex.Replace(example.Replace("SyveVex.PlugIn", "Other.App"), ">\\s+<", "><"));
             return ini;
         }
 
@@ -95,7 +103,7 @@ namespace Tests
                 string second = Path.Combine(Directory.CreateDirectory(Path.Combine(machine.Root, "second")).FullName, "Revit.ini");
                 File.Copy(first, second);
                 machine.RegisterProduct("{5A1E8C2D-2013-0510-0000-705C0D862004}", "InstallLocation", Path.GetDirectoryName(second));
-                File.WriteAllText(Path.Combine(machine.ModIniDir, "both.xml"), File.ReadAllText(Path.Combine(machine.ModIniDir, "example.xml"))
+                writeConfig(machine, "both.xml", example => example
                     .Replace("{5A1E8C2D-2012-0510-0000-705C0D862004}", "{5A1E8C2D-*}").Replace(" replaceDuplicate=\"EAClassName\"", ""));
                 machine.ModIni("-s -c both.xml -p " + machine.AddInDir);
                 string text = File.ReadAllText(first) + File.ReadAllText(second);
@@ -138,7 +146,7 @@ namespace Tests
                 Assert.Null(machine.ModIniLog);
 
                 // entries without a VendorId
-                File.WriteAllText(Path.Combine(machine.ModIniDir, "novendor.xml"), File.ReadAllText(Path.Combine(machine.ModIniDir, "example.xml"))
+                writeConfig(machine, "novendor.xml", example => example
                     .Replace("<Entry name=\"VendorId\" value=\"SYVE\" />", "").Replace("</Actions>", "<Action type=\"AddIndexedEntry\" section=\"ExternalCommands\">"
                     + "<Entry name=\"ECClassName\" value=\"SyveVex.SettingsCommand\" /><Entry name=\"ECAssembly\" value=\"SyveVex.dll\" /><Entry name=\"ECName\" value=\"Settings\" /></Action></Actions>"));
                 machine.ModIni("-s -c novendor.xml");
