@@ -75,12 +75,12 @@ namespace ModIni
                     m_entries.ContainsKey("EAClassName") && 
                     m_entries.ContainsKey("EAAssembly"))
                 {
-                    string text = m_entries["EAAssembly"];
+                    string name = m_entries["EAAssembly"];
                     string assemblyLocation = m_entries["EAAssembly"];
                     Guid guid = Guid.NewGuid();
-                    string str = m_entries["EAClassName"];
+                    string fullClassName = m_entries["EAClassName"];
                     string vendorId = m_entries.ContainsKey("VendorId") ? m_entries["VendorId"] : null;
-                    RevitAddInApplication extApp = new RevitAddInApplication(text, assemblyLocation, guid, str, vendorId);
+                    RevitAddInApplication extApp = new RevitAddInApplication(name, assemblyLocation, guid, fullClassName, vendorId);
                     manifest.AddInApplications.Add(extApp);
                 }
                 if (this.m_section.Equals("ExternalCommands", StringComparison.InvariantCultureIgnoreCase) &&
@@ -88,13 +88,13 @@ namespace ModIni
                     m_entries.ContainsKey("ECAssembly") &&
                     m_entries.ContainsKey("ECName"))
                 {
-                    string str2 = m_entries["ECName"];
-                    string assemblyLocation2 = m_entries["ECAssembly"];
-                    Guid guid2 = Guid.NewGuid();
-                    string str3 = m_entries["ECClassName"];
-                    string vendorId2 = m_entries.ContainsKey("VendorId") ? m_entries["VendorId"] : null;
-                    RevitAddInCommand revitAddInCommand = new RevitAddInCommand(assemblyLocation2, guid2, str3, vendorId2);
-                    revitAddInCommand.Text = str2;
+                    string text = m_entries["ECName"];
+                    string assemblyLocation = m_entries["ECAssembly"];
+                    Guid guid = Guid.NewGuid();
+                    string fullClassName = m_entries["ECClassName"];
+                    string vendorId = m_entries.ContainsKey("VendorId") ? m_entries["VendorId"] : null;
+                    RevitAddInCommand revitAddInCommand = new RevitAddInCommand(assemblyLocation, guid, fullClassName, vendorId);
+                    revitAddInCommand.Text = text;
                     if (m_entries.ContainsKey("Description"))
                     {
                         revitAddInCommand.Description = m_entries["Description"];
