@@ -713,12 +713,12 @@ namespace ModIni
             }
             else
             {
-                string myDoc = Path.GetDirectoryName(typeof(MainForm).Assembly.Location);
+                string myFolder = Path.GetDirectoryName(typeof(MainForm).Assembly.Location);
                 string myName = Path.GetFileNameWithoutExtension(typeof(MainForm).Assembly.Location);
                 // The log sits beside the assembly, e.g. C:\Tools\Setup.exe logs to
                 // C:\Tools\Setup-error.log; each entry is appended as a time-and-caption line
                 // followed by the message.
-                string logfile = Path.Combine(myDoc, myName) + "-error.log";
+                string logfile = Path.Combine(myFolder, myName) + "-error.log";
 
                 if (ensureDirectoryExists(logfile))
                 {
