@@ -24,7 +24,7 @@ namespace SyveVex {
 
             FamilyCreator creator = null;
 
-            string errorMessage = null;
+            string categoryBrowserName = null;
             bool bCancelled = false;
             using  (Transaction tran = new Transaction(doc, "Load Marker Symbol")) {
 
@@ -36,7 +36,7 @@ namespace SyveVex {
                     tran.SetFailureHandlingOptions(failOpt);
 
                     creator = new FamilyCreator(revit.Application);
-                    errorMessage = creator.createFromXml(doc, out bCancelled);
+                    categoryBrowserName = creator.createFromXml(doc, out bCancelled);
                  
                     tran.Commit();
 
@@ -47,7 +47,7 @@ namespace SyveVex {
                  }
              }
 
-            if (!bCancelled && errorMessage == null) {
+            if (!bCancelled && categoryBrowserName == null) {
                 message = translations.get("BLC.Family could not be created");
                 return Result.Failed;
             }
